@@ -1,0 +1,126 @@
+using System;
+using System.Windows;
+using Aspose.Cells;
+using Aspose.Cells.Export;
+using Aspose.Pdf;
+using Aspose.Pdf.Devices;
+using Aspose.Slides;
+using Aspose.Slides.Charts;
+using Aspose.Slides.Export;
+using Aspose.Words;
+using Document_Viewer;
+using Document_Viewer.Main;
+using Lib;
+using Microsoft.Win32;
+using static Lib.Common.Message;
+
+namespace DocumentOprations.Services
+{
+    /// <summary>
+    /// Installs process-wide handlers that log unhandled exceptions and keep the application
+    /// running where the platform allows it.
+    /// </summary>
+    public sealed class ApplicationErrorHandler
+    {
+        private static readonly LogGenerator _logger = new LogGenerator("AppErrorHandler");
+        private static bool _isHandlingError = false;
+
+        public static void Initialize()
+        {
+            try
+            {
+                // Handle UI thread exceptions
+                System.Windows.Application.Current.DispatcherUnhandledException += (sender, e) =>
+                {
+                    HandleUnhandledException("UI Thread", e.Exception);
+                    // Marking a UI-thread exception as handled keeps the dispatcher running
+                    // instead of ending the process.
+                    e.Handled = true; // Prevent app crash; continue running
+                };
+
+                // Handle background thread exceptions
+                AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
+                {
+                    // ExceptionObject does not have to be an Exception, so the value may be null
+                    // here; FormatException handles null.
+                    var ex = e.ExceptionObject as Exception;
+                    // This event cannot stop termination; it only gives a chance to log before the
+                    // process ends.
+                    HandleUnhandledException("Background Thread", ex);
+                };
+
+                // Handle task scheduler exceptions
+                System.Threading.Tasks.TaskScheduler.UnobservedTaskException += (sender, e) =>
+                {
+                    HandleUnhandledException("Task Scheduler", e.Exception);
+                    // Marking the exception observed stops it from being escalated any further.
+                    e.SetObserved();
+                };
+
+                _logger.WriteLog("[INIT] Global exception handlers registered");
+            }
+            catch (Exception ex)
+            {
+                _logger.WriteLog($"[CRITICAL] Failed to initialize error handler: {ex.Message}");
+            }
+        }
+
+        private static void HandleUnhandledException(string context, Exception exception)
+        {
+            // The flag blocks re-entry while a report is in progress, for example when
+            // MessageBox.Show pumps messages and another exception arrives. It is a plain static
+            // bool, so calls arriving at the same moment from other threads can still overlap.
+            if (_isHandlingError) return; // Prevent recursive exceptions
+            _isHandlingError = true;
+
+            try
+            {
+                try
+                {
+                    string errorMessage = FormatException(context, exception);
+                    _logger.WriteLog(errorMessage);
+
+                    // Show error to user (safely)
+                    try
+                    {
+                        MessageBox.Show(
+                            "An unexpected error occurred. The application will attempt to continue.\n\nPlease check the log files for details.",
+                            "Application Error",
+                            MessageBoxButton.OK,
+                            MessageBoxImage.Error);
+                    }
+                    catch
+                    {
+                    }
+                }
+                catch (Exception ex)
+                {
+                    try
+                    {
+                        _logger.WriteLog($"[CRITICAL] Error in exception handler: {ex.Message}");
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+            finally
+            {
+                _isHandlingError = false;
+            }
+        }
+
+        private static string FormatException(string context, Exception exception)
+        {
+            if (exception == null)
+                return $"[{context}] Unhandled null exception";
+
+            return $"[UNHANDLED] Context: {context}\r\n" +
+                   $"Time: {DateTime.Now:yyyy-MM-dd HH:mm:ss.fff}\r\n" +
+                   $"Exception Type: {exception.GetType().FullName}\r\n" +
+                   $"Message: {exception.Message}\r\n" +
+                   $"StackTrace: {exception.StackTrace}\r\n" +
+                   $"Inner Exception: {(exception.InnerException != null ? exception.InnerException.Message : "None")}";
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Document_Viewer.Models
+{
+    public class ConvertedFolderItem
+    {
+        public string FolderPath { get; set; }
+    }
+}
