@@ -20,7 +20,7 @@ public class ConversionAuditService
         "DCR", "ConversionReports");
 
     // toolId resolved once at class-load time
-    static readonly int toolId = LicenseApi.ApplicationConfig.GetObject.GetToolObject().GetToolIndex();
+    static readonly int toolId = ApplicationConfig.GetObject.GetToolObject().GetToolIndex();
     static readonly string PersistentLogFile = Path.Combine(PersistentLogFolder, $"{toolId}.log");
 
     public void AddEntry(string fileName, string source,

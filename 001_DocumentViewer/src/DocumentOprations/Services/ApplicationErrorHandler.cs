@@ -1,18 +1,7 @@
 using System;
 using System.Windows;
-using Aspose.Cells;
-using Aspose.Cells.Export;
-using Aspose.Pdf;
-using Aspose.Pdf.Devices;
-using Aspose.Slides;
-using Aspose.Slides.Charts;
-using Aspose.Slides.Export;
-using Aspose.Words;
 using Document_Viewer;
-using Document_Viewer.Main;
-using Lib;
 using Microsoft.Win32;
-using static Lib.Common.Message;
 
 namespace DocumentOprations.Services
 {

@@ -14,13 +14,11 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Aspose.Words.Lists;
 using DocumentOprations.Models;
 using LicenseApi;
 using Microsoft.Win32;
 using Document_Viewer;
 using Document_Viewer.Commands;
-using Document_Viewer.Main;
 using Document_Viewer.Models;
 using Document_Viewer.Services;
 using Document_Viewer.ViewModels;
@@ -37,7 +35,7 @@ namespace DocumentOprations.ViewModels
     {
         public string ToolName
         {
-            get { return ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(); }
+            get { return ApplicationConfig.GetObject.GetToolObject().GetToolName(); }
         }
 
         private ICollectionView _filesView;
@@ -69,11 +67,11 @@ namespace DocumentOprations.ViewModels
             {
                 m_ToolVersion = toolVersion;
                 
-                var sendToolEdition = ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolIndex();
+                var sendToolEdition = ApplicationConfig.GetObject.GetToolObject().GetToolIndex();
                 visible = true;
                 // For this tool index only, the unlicensed Demo and Trial editions show "Upgrade"
                 // on the forward button instead of "Next".
-                if (ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolIndex() == 31)
+                if (ApplicationConfig.GetObject.GetToolObject().GetToolIndex() == 31)
                 {
                     if (m_ToolVersion == ToolVersion.Demo || m_ToolVersion == ToolVersion.Trial)
                     {
@@ -106,6 +104,7 @@ namespace DocumentOprations.ViewModels
                 RemoveAllCommand = new RelayCommand(o => RemoveAllFiles());
                 BackToHomeCommand = new RelayCommand(o => BackToHome());
                 OpenConverterCommand = new RelayCommand(OpenConverterPage);
+                ActivateCommand = new RelayCommand(o => new UpgradePopup(m_ToolVersion) { Owner = Application.Current.MainWindow }.ShowDialog());
             }
             catch (Exception ex)
             {
@@ -165,7 +164,7 @@ namespace DocumentOprations.ViewModels
                 SyncSelectedExtensions();
                 if (AppSessionState._selectedExtensions == null || AppSessionState._selectedExtensions.Count == 0)
                 {
-                    MessageBox.Show("Please select at least one file extension.", ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show("Please select at least one file extension.", ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
 
@@ -196,7 +195,7 @@ namespace DocumentOprations.ViewModels
 
                 if (newFiles.Count == 0)
                 {
-                    MessageBox.Show("All selected files have already been added.", ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show("All selected files have already been added.", ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
 
@@ -243,7 +242,7 @@ namespace DocumentOprations.ViewModels
                 _logger.WriteLog("Error in AddFiles: " + ex?.ToString());
                 MessageBox.Show(
                     "An error occurred while adding files. Please check the log.",
-                    ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(),
+                    ApplicationConfig.GetObject.GetToolObject().GetToolName(),
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
             }
@@ -310,7 +309,7 @@ namespace DocumentOprations.ViewModels
             {
                 var result = MessageBox.Show(
                        "Are you sure you want to go back to the Home page?",
-                       ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(),
+                       ApplicationConfig.GetObject.GetToolObject().GetToolName(),
                        MessageBoxButton.YesNo,
                        MessageBoxImage.Question);
 
@@ -417,7 +416,7 @@ namespace DocumentOprations.ViewModels
 
                 if (!selectedItems.Any())
                 {
-                    MessageBox.Show("Please select at least one file.", ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show("Please select at least one file.", ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
 
@@ -442,7 +441,7 @@ namespace DocumentOprations.ViewModels
 
                 var result = MessageBox.Show(
                     "Are you sure you want to remove all files?",
-                    ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(),
+                    ApplicationConfig.GetObject.GetToolObject().GetToolName(),
                     MessageBoxButton.YesNo,
                     MessageBoxImage.Warning);
 
@@ -502,7 +501,7 @@ namespace DocumentOprations.ViewModels
                     {
                         var result = System.Windows.Forms.MessageBox.Show(
                             "You are currently using the free version. Printing and conversion features are only available in the licensed version.\n\nDo you want to buy now?",
-                            ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(),
+                            ApplicationConfig.GetObject.GetToolObject().GetToolName(),
                             System.Windows.Forms.MessageBoxButtons.OKCancel,
                             System.Windows.Forms.MessageBoxIcon.Information);
 
@@ -510,7 +509,7 @@ namespace DocumentOprations.ViewModels
                         {
                             Process.Start(new ProcessStartInfo
                             {
-                                FileName = ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetBuyLink(),
+                                FileName = ApplicationConfig.GetObject.GetToolObject().GetBuyLink(),
                                 UseShellExecute = true
                             });
                         }
@@ -522,7 +521,7 @@ namespace DocumentOprations.ViewModels
                         {
                             var result = System.Windows.Forms.MessageBox.Show(
                             "You are currently using the free version. Conversion is limited to 5 files in the demo version.\n\nDo you want to buy now?",
-                            ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(),
+                            ApplicationConfig.GetObject.GetToolObject().GetToolName(),
                             System.Windows.Forms.MessageBoxButtons.OKCancel,
                             System.Windows.Forms.MessageBoxIcon.Information);
 
@@ -530,7 +529,7 @@ namespace DocumentOprations.ViewModels
                             {
                                 Process.Start(new ProcessStartInfo
                                 {
-                                    FileName = ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetBuyLink(),
+                                    FileName = ApplicationConfig.GetObject.GetToolObject().GetBuyLink(),
                                     UseShellExecute = true
                                 });
                             }
@@ -540,7 +539,7 @@ namespace DocumentOprations.ViewModels
                 }
                 if (!selectedFiles.Any())
                 {
-                    MessageBox.Show("Please select at least one file.", ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show("Please select at least one file.", ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
 
@@ -555,7 +554,7 @@ namespace DocumentOprations.ViewModels
                     MessageBox.Show(
                         "Only these extensions are supported:\n\n" +
                         string.Join(", ", AllowedExtensions),
-                        ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(),
+                        ApplicationConfig.GetObject.GetToolObject().GetToolName(),
                         MessageBoxButton.OK,
                         MessageBoxImage.Information);
                 }
@@ -572,10 +571,10 @@ namespace DocumentOprations.ViewModels
 
                     if (existingWindow.WindowState == WindowState.Minimized)
                         existingWindow.WindowState = WindowState.Normal;
-                    // Every edition other than FullVersion is treated as limited, and the list is
+                    // Every edition other than Full is treated as limited, and the list is
                     // cut to its first 5 files as a second cap after the count check above.
                     bool isTrialOrDemo = true;
-                    if (m_ToolVersion == ToolVersion.FullVersion)
+                    if (m_ToolVersion == ToolVersion.Full)
                     {
                         isTrialOrDemo = false;
                     }
@@ -591,7 +590,7 @@ namespace DocumentOprations.ViewModels
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Something went wrong.", ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show("Something went wrong.", ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Information);
                 _logger.WriteLog("Error in OpenConverterPage: " + ex);
             }
         }
@@ -601,11 +600,11 @@ namespace DocumentOprations.ViewModels
         public Action<bool> CloseAction { get; set; }
         public string ToolName
         {
-            get { return ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(); }
+            get { return ApplicationConfig.GetObject.GetToolObject().GetToolName(); }
         }
         public ICommand FreeTrialCommand { get; }
         public ICommand PurchaseCommand { get; }
-        public string ToolNames => ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName();
+        public string ToolNames => ApplicationConfig.GetObject.GetToolObject().GetToolName();
         /// <summary>
         /// The free-trial button is hidden only when the tool name matches this exact string.
         /// </summary>

@@ -927,9 +927,9 @@ namespace Document_Viewer.ViewModels
 
             {
 
-                // The ConversionMatrix check throws on an unsupported pair. The catch below turns
+                // The FileFormatProvider check throws on an unsupported pair. The catch below turns
                 // that throw into a false return.
-                if (!ConversionMatrix.IsSupported(ext, format))
+                if (!FileFormatProvider.CanConvert(ext, format))
                 {
                     throw new NotSupportedException($"Conversion from {ext.ToUpper()} to {format.ToUpper()} is not possible.");
                 }

@@ -17,9 +17,9 @@ namespace Document_Viewer.Views
             InitializeComponent();
             try
             {
-                txtToolName.Text = LicenseApi.ApplicationConfig.GetObject.GetToolObject().GetToolName();
+                txtToolName.Text = ApplicationConfig.GetObject.GetToolObject().GetToolName();
                 Title = txtToolName.Text;
-                versionToolName.Text = LicenseApi.ApplicationConfig.GetObject.GetToolObject().GetToolVersion();
+                versionToolName.Text = ApplicationConfig.GetObject.GetToolObject().GetToolVersion();
                 WebsiteLink.NavigateUri = new Uri(ApplicationConfig.GetObject.GetToolObject().GetWebsiteLink());
             }
             catch (Exception ex)

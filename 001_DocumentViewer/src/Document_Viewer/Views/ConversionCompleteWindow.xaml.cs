@@ -12,7 +12,7 @@ namespace Document_Viewer.Views
         {
             InitializeComponent();
             _outputFolder = outputFolder;
-            Title = LicenseApi.ApplicationConfig.GetObject.GetToolObject().GetToolName();
+            Title = ApplicationConfig.GetObject.GetToolObject().GetToolName();
             // Replaces the placeholder inline so the link text shows the output folder path.
             OutputFolderLink.Inlines.Clear();
             OutputFolderLink.Inlines.Add(outputFolder);

@@ -24,7 +24,7 @@ namespace Document_Viewer.Views
             DataContext = new DocumentConvertervm(files);
             // Unlike LicenseHelper, licence errors here are not caught, so they propagate out of
             // the constructor.
-            m_licenseController = new LicenseApi.LicenseController(LicenseApi.ApplicationConfig.GetObject.GetToolObject().GetToolIndex(), LicenseApi.ApplicationConfig.GetObject.GetToolObject().GetToolName());
+            m_licenseController = new LicenseApi.LicenseController(ApplicationConfig.GetObject.GetToolObject().GetToolIndex(), ApplicationConfig.GetObject.GetToolObject().GetToolName());
             m_ToolVersion = m_licenseController.GetLicenceStatus(15);
             _logger = new LogGenerator("DocumentConverter");
         }

@@ -25,7 +25,6 @@ using System.Windows.Navigation;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using System.Xml.Linq;
-using ToolDetail;
 
 
 namespace Document_Viewer.Views
@@ -1998,7 +1997,7 @@ html,body
             }
 
             // Demo + Expired
-            if (m_ToolVersion == ToolVersion.VersionDemo ||
+            if (m_ToolVersion == ToolVersion.Demo ||
                 m_ToolVersion == ToolVersion.VersionExpired)
             {
                 // When the demo count reaches the limit, the user is offered the purchase link and
@@ -2078,7 +2077,7 @@ html,body
 
                         // The demo count goes up only after the load awaits without throwing.
                         if (m_ToolVersion ==
-                            ToolVersion.VersionDemo)
+                            ToolVersion.Demo)
                         {
                             DemoLimit.IncrementPreviewCount();
                         }
@@ -2088,7 +2087,7 @@ html,body
                         await LoadXpsPreviewLazyAsync(path, token);
 
                         if (m_ToolVersion ==
-                            ToolVersion.VersionDemo)
+                            ToolVersion.Demo)
                         {
                             DemoLimit.IncrementPreviewCount();
                         }

@@ -1,10 +1,5 @@
-using DocumentOprations.Controls;
-using DocumentOprations.Convert;
-using DocumentOprations.Credit;
-using DocumentOprations.Helpers;
 using DocumentOprations.Services;
 using LicenseApi;
-using LicenseApi.Services;
 using System.Security.Cryptography;
 using System.Windows;
 

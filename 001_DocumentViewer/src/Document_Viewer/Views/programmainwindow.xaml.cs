@@ -1,8 +1,4 @@
 using ApplicationConfig;
-using DocumentOprations.Controls;
-using DocumentOprations.Convert;
-using DocumentOprations.Helpers;
-using LicenseApi.Services;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

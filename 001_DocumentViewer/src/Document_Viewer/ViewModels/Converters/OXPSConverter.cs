@@ -9,6 +9,7 @@ using Aspose.Slides;
 using Aspose.Words;
 using LicenseApi;
 using System.Diagnostics;
+using System.IO;
 using Document = Aspose.Pdf.Document;
 using PdfSaveOptions = Aspose.Page.XPS.Presentation.Pdf.PdfSaveOptions;
 using SaveFormat = Aspose.Words.SaveFormat;

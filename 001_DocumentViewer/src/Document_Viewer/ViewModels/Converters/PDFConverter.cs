@@ -1,0 +1,46 @@
+using System;
+using Aspose.Imaging;
+using Aspose.Imaging.Brushes;
+using LicenseApi;
+using PdfDocument = Aspose.Pdf.Document;
+
+namespace Document_Viewer.ViewModels.Converters
+{
+    /// <summary>
+    /// Watermarks for PDF documents and page images. The Full edition gets none; every other
+    /// edition, unlicensed ones included, gets the tool name stamped on each page or image.
+    /// </summary>
+    public static class PDFConverter
+    {
+        public static void AddPdfWatermark(PdfDocument pdf, ToolVersion toolVersion, string watermarkText, LogGenerator logger)
+        {
+            if (toolVersion == ToolVersion.Full)
+                return;
+
+            foreach (Aspose.Pdf.Page page in pdf.Pages)
+                page.AddStamp(new Aspose.Pdf.TextStamp(watermarkText));
+
+            logger.WriteLog($"Watermark added to {pdf.Pages.Count} PDF page(s).");
+        }
+
+        /// <summary>
+        /// Draws the text across the middle of the image and saves it in place, in its own format.
+        /// </summary>
+        public static void AddImageWatermark(string imagePath, ToolVersion toolVersion, string watermarkText)
+        {
+            if (toolVersion == ToolVersion.Full)
+                return;
+
+            using (Image image = Image.Load(imagePath))
+            {
+                float fontSize = Math.Max(12, image.Width / 20f);
+                new Graphics(image).DrawString(
+                    watermarkText,
+                    new Font("Arial", fontSize),
+                    new SolidBrush(Color.Gray),
+                    new PointF(fontSize, image.Height / 2f));
+                image.Save();
+            }
+        }
+    }
+}
