@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using Aspose.Imaging;
 using Aspose.Imaging.FileFormats.Tiff.Enums;
 using Aspose.Imaging.ImageOptions;
 using LicenseApi;
@@ -87,7 +86,7 @@ namespace Document_Viewer.ViewModels.Converters
                             source.CopyTo(part);
                         part.Position = 0;
 
-                        using (Image image = Image.Load(part))
+                        using (Aspose.Imaging.Image image = Aspose.Imaging.Image.Load(part))
                             image.Save(outputPath, options);
                     }
 

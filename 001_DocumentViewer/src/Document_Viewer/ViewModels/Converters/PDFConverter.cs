@@ -1,6 +1,4 @@
 using System;
-using Aspose.Imaging;
-using Aspose.Imaging.Brushes;
 using LicenseApi;
 using PdfDocument = Aspose.Pdf.Document;
 
@@ -31,14 +29,14 @@ namespace Document_Viewer.ViewModels.Converters
             if (toolVersion == ToolVersion.Full)
                 return;
 
-            using (Image image = Image.Load(imagePath))
+            using (Aspose.Imaging.Image image = Aspose.Imaging.Image.Load(imagePath))
             {
                 float fontSize = Math.Max(12, image.Width / 20f);
-                new Graphics(image).DrawString(
+                new Aspose.Imaging.Graphics(image).DrawString(
                     watermarkText,
-                    new Font("Arial", fontSize),
-                    new SolidBrush(Color.Gray),
-                    new PointF(fontSize, image.Height / 2f));
+                    new Aspose.Imaging.Font("Arial", fontSize),
+                    new Aspose.Imaging.Brushes.SolidBrush(Aspose.Imaging.Color.Gray),
+                    new Aspose.Imaging.PointF(fontSize, image.Height / 2f));
                 image.Save();
             }
         }
