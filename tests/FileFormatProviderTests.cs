@@ -35,9 +35,9 @@ public class FileFormatProviderTests
     [Fact]
     public void Null_arguments_are_refused()
     {
-        Assert.Throws<ArgumentNullException>(() => FileFormatProvider.CanConvert(null!, "PDF"));
-        Assert.Throws<ArgumentNullException>(() => FileFormatProvider.CanConvert("xps", null!));
-        Assert.Throws<ArgumentNullException>(() => FileFormatProvider.GetSupportedConversions(null!));
-        Assert.Throws<ArgumentNullException>(() => FileFormatProvider.GetCategoryByExtension(null!));
+        Assert.Throws<ArgumentNullException>(() => FileFormatProvider.CanConvert(null, "PDF"));
+        Assert.Throws<ArgumentNullException>(() => FileFormatProvider.CanConvert("xps", null));
+        Assert.Throws<ArgumentNullException>(() => FileFormatProvider.GetSupportedConversions(null));
+        Assert.Throws<ArgumentNullException>(() => FileFormatProvider.GetCategoryByExtension(null));
     }
 }

@@ -12,7 +12,7 @@ internal static class XpsPackage
     public const string Xps = "http://schemas.microsoft.com/xps/2005/06";
     public const string Oxps = "http://schemas.openxps.org/oxps/v1.0";
 
-    public static string Write(string path, string ns, byte[]? png, params string[] pageTexts)
+    public static string Write(string path, string ns, byte[] png, params string[] pageTexts)
     {
         using ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create);
         Add(zip, "[Content_Types].xml",
