@@ -21,7 +21,6 @@ namespace Document_Viewer.ViewModels.Converters
         /// </summary>
         public static void ConvertLargeWordFormatOptimized(WordsDocument document, string outputFolder, string fileName, Aspose.Words.SaveFormat saveFormat, string ext, LogGenerator logger)
         {
-            Directory.CreateDirectory(outputFolder);
             string outputPath = XPSConverter.GetUniqueOutputPath(outputFolder, fileName, ext);
 
             document.Save(outputPath, saveFormat);
