@@ -221,69 +221,54 @@ namespace Aspose.Pdf.Devices
         internal int Dpi { get; }
     }
 
-    /// <summary>Writes a page as a white PNG of the page's size at the resolution.</summary>
-    public sealed class PngDevice
+    /// <summary>Writes a page as a white image of the page's size at the resolution.</summary>
+    public abstract class ImageDevice
     {
         private readonly Resolution resolution;
+        private readonly PageImageFormat format;
 
-        public PngDevice(Resolution resolution)
+        internal ImageDevice(Resolution resolution, PageImageFormat format)
         {
             this.resolution = resolution;
+            this.format = format;
         }
 
-        public void Process(Page page, Stream output) => PageImage.Write(page.Model, output, resolution.Dpi, PageImageFormat.Png);
+        public void Process(Page page, Stream output) => PageImage.Write(page.Model, output, resolution.Dpi, format);
     }
 
-    /// <summary>Writes a page as a white JPEG of the page's size at the resolution.</summary>
-    public sealed class JpegDevice
+    public sealed class PngDevice : ImageDevice
     {
-        private readonly Resolution resolution;
-
-        public JpegDevice(Resolution resolution)
+        public PngDevice(Resolution resolution) : base(resolution, PageImageFormat.Png)
         {
-            this.resolution = resolution;
         }
-
-        public void Process(Page page, Stream output) => PageImage.Write(page.Model, output, resolution.Dpi, PageImageFormat.Jpeg);
     }
 
-    /// <summary>Writes a page as a white BMP of the page's size at the resolution.</summary>
-    public sealed class BmpDevice
+    public sealed class JpegDevice : ImageDevice
     {
-        private readonly Resolution resolution;
-
-        public BmpDevice(Resolution resolution)
+        public JpegDevice(Resolution resolution) : base(resolution, PageImageFormat.Jpeg)
         {
-            this.resolution = resolution;
         }
-
-        public void Process(Page page, Stream output) => PageImage.Write(page.Model, output, resolution.Dpi, PageImageFormat.Bmp);
     }
 
-    /// <summary>Writes a page as a white GIF of the page's size at the resolution.</summary>
-    public sealed class GifDevice
+    public sealed class BmpDevice : ImageDevice
     {
-        private readonly Resolution resolution;
-
-        public GifDevice(Resolution resolution)
+        public BmpDevice(Resolution resolution) : base(resolution, PageImageFormat.Bmp)
         {
-            this.resolution = resolution;
         }
-
-        public void Process(Page page, Stream output) => PageImage.Write(page.Model, output, resolution.Dpi, PageImageFormat.Gif);
     }
 
-    /// <summary>Writes a page as a white TIFF of the page's size at the resolution.</summary>
-    public sealed class TiffDevice
+    public sealed class GifDevice : ImageDevice
     {
-        private readonly Resolution resolution;
-
-        public TiffDevice(Resolution resolution)
+        public GifDevice(Resolution resolution) : base(resolution, PageImageFormat.Gif)
         {
-            this.resolution = resolution;
         }
+    }
 
-        public void Process(Page page, Stream output) => PageImage.Write(page.Model, output, resolution.Dpi, PageImageFormat.Tiff);
+    public sealed class TiffDevice : ImageDevice
+    {
+        public TiffDevice(Resolution resolution) : base(resolution, PageImageFormat.Tiff)
+        {
+        }
     }
 }
 
