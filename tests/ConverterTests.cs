@@ -6,16 +6,11 @@ using UglyToad.PdfPig;
 
 namespace DocumentViewer.Tests;
 
-public class ConverterTests : IDisposable
+public class ConverterTests : TempFolder
 {
     private static readonly string[] ImageFormats = { "PNG", "JPEG", "JPG", "BMP", "GIF", "TIFF", "TIF" };
 
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "ConverterTests_" + Guid.NewGuid().ToString("N"));
     private readonly LogGenerator _logger = new LogGenerator("ConverterTests");
-
-    public ConverterTests() => Directory.CreateDirectory(_folder);
-
-    public void Dispose() => Directory.Delete(_folder, true);
 
     [Fact]
     public void Xps_converts_to_every_format_of_its_switch_with_the_package_pages()

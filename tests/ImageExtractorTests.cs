@@ -5,14 +5,8 @@ using SixLabors.ImageSharp.PixelFormats;
 
 namespace DocumentViewer.Tests;
 
-public class ImageExtractorTests : IDisposable
+public class ImageExtractorTests : TempFolder
 {
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "ImageExtractorTests_" + Guid.NewGuid().ToString("N"));
-
-    public ImageExtractorTests() => Directory.CreateDirectory(_folder);
-
-    public void Dispose() => Directory.Delete(_folder, true);
-
     [Fact]
     public void Saves_the_embedded_images_in_the_chosen_format_and_the_text_as_txt()
     {

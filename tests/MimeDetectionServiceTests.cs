@@ -2,14 +2,8 @@ using DocumentOprations.Services;
 
 namespace DocumentViewer.Tests;
 
-public class MimeDetectionServiceTests : IDisposable
+public class MimeDetectionServiceTests : TempFolder
 {
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "MimeDetectionTests_" + Guid.NewGuid().ToString("N"));
-
-    public MimeDetectionServiceTests() => Directory.CreateDirectory(_folder);
-
-    public void Dispose() => Directory.Delete(_folder, true);
-
     [Fact]
     public void Tells_xps_from_oxps_by_content_and_answers_empty_for_anything_else()
     {
