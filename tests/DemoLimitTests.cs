@@ -2,9 +2,27 @@ using Document_Viewer.Services;
 
 namespace DocumentViewer.Tests;
 
-public class DemoLimitTests
+/// <summary>
+/// The counters are the program's own files: each test puts them back as it found them.
+/// </summary>
+public class DemoLimitTests : IDisposable
 {
     private static readonly string CountFile = Path.Combine(@"C:\Windows\SysWOW64\SST", "SCL_57.txt");
+    private static readonly string PreviewCountFile = Path.Combine(@"C:\Windows\SysWOW64\SST", "SPL_57.txt");
+
+    private readonly Dictionary<string, string> _saved = new[] { CountFile, PreviewCountFile }
+        .ToDictionary(file => file, file => File.Exists(file) ? File.ReadAllText(file) : null);
+
+    public void Dispose()
+    {
+        foreach (var (file, content) in _saved)
+        {
+            if (content == null)
+                File.Delete(file);
+            else
+                File.WriteAllText(file, content);
+        }
+    }
 
     [Fact]
     public void Conversions_and_previews_are_counted_apart_and_read_back()
@@ -24,15 +42,8 @@ public class DemoLimitTests
     public void An_unreadable_counter_file_reads_as_zero()
     {
         DemoLimit.IncrementCount();
-        string saved = File.ReadAllText(CountFile);
-        try
-        {
-            File.WriteAllText(CountFile, "not a counter");
-            Assert.Equal(0, DemoLimit.ReturnCount());
-        }
-        finally
-        {
-            File.WriteAllText(CountFile, saved);
-        }
+        File.WriteAllText(CountFile, "not a counter");
+
+        Assert.Equal(0, DemoLimit.ReturnCount());
     }
 }
