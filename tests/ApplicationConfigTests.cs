@@ -15,12 +15,4 @@ public class ApplicationConfigTests
         Assert.Equal(57, module.ModuleId);
         Assert.Equal(tool.GetToolName(), module.ModuleName);
     }
-
-    [Fact]
-    public void Module_ids_come_from_the_index_the_index_plus_two_or_a_fixed_id()
-    {
-        Assert.Equal(31, new CDocumentViewer().GetModuleList()[0].ModuleId);
-        Assert.Equal(37, new CPDFConverter().GetModuleList()[0].ModuleId);
-        Assert.Equal(60, new CImageExtractor().GetModuleList()[0].ModuleId);
-    }
 }

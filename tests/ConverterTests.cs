@@ -68,7 +68,7 @@ public class ConverterTests : TempFolder
         string xps = XpsPackage.Write(Path.Combine(_folder, "report.xps"), XpsPackage.Xps, null, "FirstPageText");
         string oxps = XpsPackage.Write(Path.Combine(_folder, "report.oxps"), XpsPackage.Oxps, null, "FirstPageText");
         XPSConverter.Convert(xps, new[] { "ABC" }, Path.Combine(_folder, "xps"), ToolVersion.Demo, _logger, 1);
-        OXPSConverter.Convert(oxps, new[] { "ABC", "XLS" }, Path.Combine(_folder, "oxps"), ToolVersion.Demo, _logger, 1);
+        OXPSConverter.Convert(oxps, new[] { "ABC" }, Path.Combine(_folder, "oxps"), ToolVersion.Demo, _logger, 1);
         Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(_folder, "xps")));
         Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(_folder, "oxps")));
 

@@ -55,7 +55,6 @@ namespace Aspose.Cells
 
         public void Save(Stream stream, SaveFormat saveFormat) => model.Save(stream, saveFormat switch
         {
-            SaveFormat.Xlsx => ModelFormat.Xlsx,
             SaveFormat.Xlsm => ModelFormat.Xlsm,
             SaveFormat.Xltx => ModelFormat.Xltx,
             SaveFormat.Xltm => ModelFormat.Xltm,

@@ -42,11 +42,6 @@ namespace Aspose.Imaging
         /// <summary>Saves over the file the image was loaded from, in that file's format.</summary>
         public void Save()
         {
-            if (path == null)
-            {
-                throw new InvalidOperationException("The image was not loaded from a file.");
-            }
-
             using FileStream output = File.Create(path);
             SixLabors.ImageSharp.ImageExtensions.Save(pixels, output, format);
         }

@@ -44,12 +44,9 @@ namespace Aspose.OCR
         /// <summary>Adds every page of the file.</summary>
         public void Add(string fullPath) => Pages.AddRange(ModelDocument.Load(fullPath).Pages);
 
-        /// <summary>Adds pagesCount pages (fewer at the end of the file) from the 0-based startPage.</summary>
-        public void Add(string fullPath, int startPage, int pagesCount)
-        {
-            List<ModelPage> pages = ModelDocument.Load(fullPath).Pages;
-            Pages.AddRange(pages.GetRange(startPage, Math.Min(pagesCount, pages.Count - startPage)));
-        }
+        /// <summary>Adds pagesCount pages from the 0-based startPage.</summary>
+        public void Add(string fullPath, int startPage, int pagesCount) =>
+            Pages.AddRange(ModelDocument.Load(fullPath).Pages.GetRange(startPage, pagesCount));
 
         public void Dispose()
         {
@@ -62,10 +59,7 @@ namespace Aspose.OCR
         internal RecognitionResult(ModelPage page)
         {
             Page = page;
-            RecognitionText = string.Join(Environment.NewLine, page.Text);
         }
-
-        public string RecognitionText { get; }
 
         internal ModelPage Page { get; }
     }

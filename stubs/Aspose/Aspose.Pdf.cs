@@ -75,9 +75,7 @@ namespace Aspose.Pdf
 
         public int Count => pages.Count;
 
-        public Page this[int number] => number >= 1 && number <= pages.Count
-            ? pages[number - 1]
-            : throw new ArgumentOutOfRangeException(nameof(number), $"Page {number} is outside 1..{pages.Count}.");
+        public Page this[int number] => pages[number - 1];
 
         /// <summary>Gives the absorber every page's text (lines, then watermarks), one line each.</summary>
         public void Accept(TextAbsorber absorber)
@@ -107,7 +105,7 @@ namespace Aspose.Pdf
     {
         public TextStamp(string value)
         {
-            Value = value ?? throw new ArgumentNullException(nameof(value));
+            Value = value;
         }
 
         public string Value { get; }
@@ -326,11 +324,9 @@ namespace Aspose.Pdf.Text
 
     public sealed class FolderFontSource
     {
+        /// <summary>No glyphs are rendered, so the folder is not read.</summary>
         public FolderFontSource(string folderPath)
         {
-            FolderPath = folderPath;
         }
-
-        internal string FolderPath { get; }
     }
 }

@@ -105,7 +105,7 @@ namespace Aspose.Slides
             this.page = page;
         }
 
-        public void AddTextFrame(string text) => page.Watermarks.Add(text ?? "");
+        public void AddTextFrame(string text) => page.Watermarks.Add(text);
     }
 }
 

@@ -80,7 +80,6 @@ namespace Aspose.Words
             ".dotx" => SaveFormat.Dotx,
             ".rtf" => SaveFormat.Rtf,
             ".txt" => SaveFormat.Text,
-            ".odt" => SaveFormat.Odt,
             ".svg" => SaveFormat.Svg,
             _ => throw new ArgumentException("No save format for the extension of " + fileName + ".", nameof(fileName))
         };
@@ -98,7 +97,6 @@ namespace Aspose.Words
         /// <summary>Stamps the text on every page.</summary>
         public void SetText(string text)
         {
-            ArgumentNullException.ThrowIfNull(text);
             foreach (ModelPage page in model.Pages)
             {
                 page.Watermarks.Add(text);

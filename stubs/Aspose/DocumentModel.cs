@@ -145,11 +145,6 @@ namespace Aspose.StandIn
             if (IsZip(data))
             {
                 var package = new Package(data);
-                if (XpsFormat.IsXps(package))
-                {
-                    return XpsFormat.Read(package);
-                }
-
                 if (package.Has("word/document.xml"))
                 {
                     return WordFormat.Read(package);
@@ -165,7 +160,7 @@ namespace Aspose.StandIn
                     return SlideFormat.Read(package);
                 }
 
-                throw new InvalidDataException("The zip package is neither XPS, OXPS, DOCX, XLSX nor PPTX.");
+                throw new InvalidDataException("The zip package is neither DOCX, XLSX nor PPTX.");
             }
 
             if (Encoding.ASCII.GetString(data, 0, Math.Min(data.Length, 1024)).Contains("%PDF"))
@@ -194,11 +189,6 @@ namespace Aspose.StandIn
             var copy = new ModelDocument();
             foreach (int number in (IEnumerable<int>)pageNumbers ?? Enumerable.Range(1, Pages.Count))
             {
-                if (number < 1 || number > Pages.Count)
-                {
-                    throw new ArgumentOutOfRangeException(nameof(pageNumbers), $"Page {number} is outside 1..{Pages.Count}.");
-                }
-
                 copy.Pages.Add(Pages[number - 1].Clone());
             }
 
@@ -344,11 +334,6 @@ namespace Aspose.StandIn
             using var zip = new ZipArchive(new MemoryStream(data), ZipArchiveMode.Read);
             foreach (ZipArchiveEntry entry in zip.Entries)
             {
-                if (entry.FullName.EndsWith("/", StringComparison.Ordinal))
-                {
-                    continue;
-                }
-
                 using Stream content = entry.Open();
                 var copy = new MemoryStream();
                 content.CopyTo(copy);
@@ -360,15 +345,7 @@ namespace Aspose.StandIn
 
         public bool Has(string name) => parts.ContainsKey(name);
 
-        public XElement Xml(string name)
-        {
-            if (!parts.TryGetValue(name, out byte[] data))
-            {
-                throw new InvalidDataException("The package has no part " + name + ".");
-            }
-
-            return XDocument.Load(new MemoryStream(data)).Root;
-        }
+        public XElement Xml(string name) => XDocument.Load(new MemoryStream(parts[name])).Root;
 
         /// <summary>The relationships of a part ("" for the package), targets resolved to part names.</summary>
         public List<(string Id, string Type, string Target)> Relationships(string part)
@@ -642,25 +619,9 @@ namespace Aspose.StandIn
             return Math.Abs(r - grey) < 0.01 && Math.Abs(g - grey) < 0.01 && Math.Abs(b - grey) < 0.01;
         }
 
-        /// <summary>A line's letters left to right, with a space where a gap has none.</summary>
-        private static string Join(List<Letter> letters)
-        {
-            var text = new StringBuilder();
-            Letter previous = null;
-            foreach (Letter letter in letters.OrderBy(l => l.StartBaseLine.X))
-            {
-                if (previous != null && letter.Value != " " && previous.Value != " "
-                    && letter.StartBaseLine.X - previous.EndBaseLine.X > letter.PointSize * 0.25)
-                {
-                    text.Append(' ');
-                }
-
-                text.Append(letter.Value);
-                previous = letter;
-            }
-
-            return text.ToString();
-        }
+        /// <summary>A line's letters left to right.</summary>
+        private static string Join(List<Letter> letters) =>
+            string.Concat(letters.OrderBy(l => l.StartBaseLine.X).Select(l => l.Value));
     }
 
     internal static class WordFormat
@@ -702,92 +663,28 @@ namespace Aspose.StandIn
             });
         }
 
-        /// <summary>
-        /// Paragraphs are lines ("Watermark" style: watermarks); a section ends a page and gives the
-        /// size of the pages since the previous one; a page break ends a page too.
-        /// </summary>
+        /// <summary>Paragraphs are lines; a section ends a page and gives its size.</summary>
         public static ModelDocument Read(Package package)
         {
             var document = new ModelDocument();
             XElement body = package.Xml("word/document.xml").Elements().First(e => e.Name.LocalName == "body");
-            var waiting = new List<ModelPage>();
             var page = new ModelPage();
-
-            void EndPage()
-            {
-                waiting.Add(page);
-                page = new ModelPage();
-            }
-
-            void EndSection(XElement section)
-            {
-                EndPage();
-                XElement size = Markup.All(section, "pgSz").FirstOrDefault();
-                foreach (ModelPage done in waiting)
-                {
-                    done.Width = Markup.Number(Markup.Attr(size, "w"), done.Width * 20) / 20;
-                    done.Height = Markup.Number(Markup.Attr(size, "h"), done.Height * 20) / 20;
-                }
-
-                document.Pages.AddRange(waiting);
-                waiting.Clear();
-            }
-
             foreach (XElement block in body.Elements())
             {
-                if (block.Name.LocalName == "sectPr")
+                XElement section = block.Name.LocalName == "sectPr"
+                    ? block
+                    : block.Elements().Where(e => e.Name.LocalName == "pPr").Elements().FirstOrDefault(e => e.Name.LocalName == "sectPr");
+                if (section == null)
                 {
-                    EndSection(block);
+                    page.Lines.Add(string.Concat(Markup.All(block, "t").Select(t => t.Value)));
                     continue;
                 }
 
-                if (block.Name.LocalName != "p")
-                {
-                    continue;
-                }
-
-                bool watermark = Markup.All(block, "pStyle").Any(s => Markup.Attr(s, "val") == "Watermark");
-                var text = new StringBuilder();
-                bool broken = false;
-                foreach (XElement item in Markup.All(block, "r").SelectMany(r => r.Elements()))
-                {
-                    if (item.Name.LocalName == "t")
-                    {
-                        text.Append(item.Value);
-                    }
-                    else if (item.Name.LocalName == "tab")
-                    {
-                        text.Append('\t');
-                    }
-                    else if (item.Name.LocalName == "br" && Markup.Attr(item, "type") == "page")
-                    {
-                        if (text.Length > 0)
-                        {
-                            page.Lines.Add(text.ToString());
-                            text.Clear();
-                        }
-
-                        EndPage();
-                        broken = true;
-                    }
-                }
-
-                XElement section = block.Elements().Where(e => e.Name.LocalName == "pPr").Elements().FirstOrDefault(e => e.Name.LocalName == "sectPr");
-                if (text.Length > 0 || (section == null && !broken))
-                {
-                    (watermark ? page.Watermarks : page.Lines).Add(text.ToString());
-                }
-
-                if (section != null)
-                {
-                    EndSection(section);
-                }
-            }
-
-            if (page.Lines.Count + page.Watermarks.Count > 0 || waiting.Count > 0)
-            {
-                waiting.Add(page);
-                document.Pages.AddRange(waiting);
+                XElement size = Markup.All(section, "pgSz").FirstOrDefault();
+                page.Width = Markup.Number(Markup.Attr(size, "w"), page.Width * 20) / 20;
+                page.Height = Markup.Number(Markup.Attr(size, "h"), page.Height * 20) / 20;
+                document.Pages.Add(page);
+                page = new ModelPage();
             }
 
             return document;
@@ -832,15 +729,11 @@ namespace Aspose.StandIn
             return Package.Write(parts);
         }
 
-        /// <summary>A sheet per page, a line per row (cells joined by tabs), header text as watermarks.</summary>
+        /// <summary>A sheet per page, a line per row (cells joined by tabs).</summary>
         public static ModelDocument Read(Package package)
         {
             const string book = "xl/workbook.xml";
             var relationships = package.Relationships(book);
-            List<string> shared = relationships
-                .Where(r => r.Type.EndsWith("/sharedStrings", StringComparison.Ordinal))
-                .Select(r => Markup.All(package.Xml(r.Target), "si").Select(si => string.Concat(Markup.All(si, "t").Select(t => t.Value))).ToList())
-                .FirstOrDefault() ?? new List<string>();
             var document = new ModelDocument();
             foreach (XElement sheet in Markup.All(package.Xml(book), "sheet"))
             {
@@ -848,18 +741,11 @@ namespace Aspose.StandIn
                 XElement root = package.Xml(relationships.First(r => r.Id == id).Target);
                 var page = new ModelPage();
                 XElement setup = Markup.All(root, "pageSetup").FirstOrDefault();
-                page.Width = Length(Markup.Attr(setup, "paperWidth"), page.Width);
-                page.Height = Length(Markup.Attr(setup, "paperHeight"), page.Height);
+                page.Width = Markup.Number(Markup.Attr(setup, "paperWidth"), page.Width);
+                page.Height = Markup.Number(Markup.Attr(setup, "paperHeight"), page.Height);
                 foreach (XElement row in Markup.All(root, "row"))
                 {
-                    page.Lines.Add(string.Join("\t", row.Elements().Where(c => c.Name.LocalName == "c").Select(c => CellText(c, shared))));
-                }
-
-                string header = Markup.All(root, "oddHeader").FirstOrDefault()?.Value;
-                if (header != null)
-                {
-                    header = header.StartsWith("&C", StringComparison.Ordinal) ? header.Substring(2) : header;
-                    page.Watermarks.AddRange(header.Replace("&&", "&").Split('\n').Where(w => w.Length > 0));
+                    page.Lines.Add(string.Join("\t", row.Elements().Select(c => string.Concat(Markup.All(c, "t").Select(t => t.Value)))));
                 }
 
                 document.Pages.Add(page);
@@ -891,34 +777,6 @@ namespace Aspose.StandIn
         }
 
         private static string Column(int index) => index < 26 ? ((char)('A' + index)).ToString() : Column(index / 26 - 1) + (char)('A' + index % 26);
-
-        private static string CellText(XElement cell, List<string> shared)
-        {
-            string type = Markup.Attr(cell, "t");
-            if (type == "inlineStr")
-            {
-                return string.Concat(Markup.All(cell, "t").Select(t => t.Value));
-            }
-
-            string value = cell.Elements().FirstOrDefault(e => e.Name.LocalName == "v")?.Value ?? "";
-            return type == "s" && int.TryParse(value, out int index) && index < shared.Count ? shared[index] : value;
-        }
-
-        /// <summary>A measure such as "612pt", "8.5in" or "210mm" in points.</summary>
-        private static double Length(string measure, double fallback)
-        {
-            if (measure == null)
-            {
-                return fallback;
-            }
-
-            double perUnit = measure.EndsWith("in", StringComparison.Ordinal) ? 72
-                : measure.EndsWith("mm", StringComparison.Ordinal) ? 72 / 25.4
-                : measure.EndsWith("cm", StringComparison.Ordinal) ? 72 / 2.54
-                : measure.EndsWith("pc", StringComparison.Ordinal) || measure.EndsWith("pi", StringComparison.Ordinal) ? 12
-                : 1;
-            return Markup.Number(measure, fallback / perUnit) * perUnit;
-        }
     }
 
     internal static class SlideFormat
@@ -968,7 +826,7 @@ namespace Aspose.StandIn
             return Package.Write(parts);
         }
 
-        /// <summary>A slide per page: the "Page" box's paragraphs are lines (its size the page's), "Watermark" boxes' are watermarks.</summary>
+        /// <summary>A slide per page: its boxes' paragraphs are lines; the "Page" box's size is the page's.</summary>
         public static ModelDocument Read(Package package)
         {
             const string main = "ppt/presentation.xml";
@@ -990,12 +848,6 @@ namespace Aspose.StandIn
                     if (paragraphs.Count == 1 && paragraphs[0].Length == 0)
                     {
                         paragraphs.Clear();
-                    }
-
-                    if (name.StartsWith("Watermark", StringComparison.Ordinal))
-                    {
-                        page.Watermarks.AddRange(paragraphs.Where(p => p.Length > 0));
-                        continue;
                     }
 
                     page.Lines.AddRange(paragraphs);
@@ -1088,28 +940,17 @@ namespace Aspose.StandIn
         }
 
         /// <summary>
-        /// Reads text, paragraphs (\par), pages (\sect, \page), page sizes and grey (\cf2)
-        /// watermark paragraphs; skips font, colour, style, info, picture and header groups.
+        /// Reads what the writer writes: text, paragraphs (\par), pages (\sect) and page sizes;
+        /// skips the font and colour tables.
         /// </summary>
         public static ModelDocument Read(string rtf)
         {
             var document = new ModelDocument();
-            double width = ModelPage.LetterWidth;
-            double height = ModelPage.LetterHeight;
             var page = new ModelPage();
             var line = new StringBuilder();
-            var groups = new Stack<(bool Skip, bool Grey)>();
+            var groups = new Stack<bool>();
             bool skip = false;
-            bool grey = false;
-            bool lineGrey = false;
             int fallback = 0;
-
-            void EndLine()
-            {
-                (lineGrey ? page.Watermarks : page.Lines).Add(line.ToString());
-                line.Clear();
-                lineGrey = false;
-            }
 
             void Append(char c)
             {
@@ -1125,7 +966,6 @@ namespace Aspose.StandIn
                 }
 
                 line.Append(c);
-                lineGrey |= grey;
             }
 
             void Control(string word, int? number)
@@ -1133,26 +973,12 @@ namespace Aspose.StandIn
                 switch (word)
                 {
                     case "par":
-                    case "line":
-                        if (!skip)
-                        {
-                            EndLine();
-                        }
-
+                        page.Lines.Add(line.ToString());
+                        line.Clear();
                         break;
                     case "sect":
-                    case "page":
-                        if (!skip)
-                        {
-                            if (line.Length > 0)
-                            {
-                                EndLine();
-                            }
-
-                            document.Pages.Add(page);
-                            page = new ModelPage(width, height);
-                        }
-
+                        document.Pages.Add(page);
+                        page = new ModelPage();
                         break;
                     case "tab":
                         Append('\t');
@@ -1160,18 +986,6 @@ namespace Aspose.StandIn
                     case "u":
                         Append((char)((number ?? '?') & 0xFFFF));
                         fallback = 1;
-                        break;
-                    case "cf":
-                        grey = number == 2;
-                        break;
-                    case "plain":
-                        grey = false;
-                        break;
-                    case "paperw":
-                        width = page.Width = (number ?? 12240) / 20.0;
-                        break;
-                    case "paperh":
-                        height = page.Height = (number ?? 15840) / 20.0;
                         break;
                     case "pgwsxn":
                         page.Width = (number ?? 12240) / 20.0;
@@ -1181,11 +995,6 @@ namespace Aspose.StandIn
                         break;
                     case "fonttbl":
                     case "colortbl":
-                    case "stylesheet":
-                    case "info":
-                    case "pict":
-                    case "header":
-                    case "footer":
                         skip = true;
                         break;
                 }
@@ -1196,13 +1005,13 @@ namespace Aspose.StandIn
                 char c = rtf[i];
                 if (c == '{')
                 {
-                    groups.Push((skip, grey));
+                    groups.Push(skip);
                 }
                 else if (c == '}')
                 {
                     if (groups.Count > 0)
                     {
-                        (skip, grey) = groups.Pop();
+                        skip = groups.Pop();
                     }
                 }
                 else if (c == '\\' && i + 1 < rtf.Length)
@@ -1238,37 +1047,16 @@ namespace Aspose.StandIn
 
                         Control(word, number);
                     }
-                    else if (next == '\'' && i + 2 < rtf.Length)
+                    else
                     {
-                        Append((char)Convert.ToInt32(rtf.Substring(i + 1, 2), 16));
-                        i += 2;
-                    }
-                    else if (next == '*')
-                    {
-                        skip = true;
-                    }
-                    else if (next == '~')
-                    {
-                        Append('\u00A0');
-                    }
-                    else if (next == '\r' || next == '\n')
-                    {
-                        Control("par", null);
-                    }
-                    else if (next == '\\' || next == '{' || next == '}')
-                    {
+                        // \\, \{ and \}
                         Append(next);
                     }
                 }
-                else if (c != '\r' && c != '\n')
+                else
                 {
                     Append(c);
                 }
-            }
-
-            if (line.Length > 0)
-            {
-                EndLine();
             }
 
             document.Pages.Add(page);
@@ -1429,10 +1217,7 @@ namespace Aspose.StandIn
                 var page = new ModelPage(
                     Markup.Number(Markup.Attr(element, "width"), box.Length == 4 ? Markup.Number(box[2], ModelPage.LetterWidth) : ModelPage.LetterWidth),
                     Markup.Number(Markup.Attr(element, "height"), box.Length == 4 ? Markup.Number(box[3], ModelPage.LetterHeight) : ModelPage.LetterHeight));
-                foreach (XElement line in Markup.All(element, "text"))
-                {
-                    (Markup.Attr(line, "class") == "watermark" ? page.Watermarks : page.Lines).Add(line.Value);
-                }
+                page.Lines.AddRange(Markup.All(element, "text").Select(line => line.Value));
 
                 document.Pages.Add(page);
             }

@@ -16,7 +16,7 @@ namespace Document_Viewer.Commands
 
         public RelayCommand(Action<object> execute)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _execute = execute;
         }
 
         public event EventHandler CanExecuteChanged { add { } remove { } }
@@ -35,7 +35,7 @@ namespace Document_Viewer.Commands
 
         public RelayCommandGeneric(Action<T> execute)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _execute = execute;
         }
 
         public event EventHandler CanExecuteChanged { add { } remove { } }

@@ -31,15 +31,12 @@ namespace Document_Viewer.ViewModels.Converters
         /// </summary>
         public static void Convert(string filePath, List<string> formats, string outputFolder, ToolVersion toolVersion, LogGenerator logger, string password)
         {
-            if (!File.Exists(filePath))
-                throw new FileNotFoundException("File not found: " + filePath, filePath);
-
             string fileName = Path.GetFileNameWithoutExtension(filePath);
             Directory.CreateDirectory(outputFolder);
 
             foreach (string format in formats)
             {
-                string ext = format.Trim().TrimStart('.').ToLowerInvariant();
+                string ext = format.ToLowerInvariant();
                 if (ext == "txt")
                     ExtractText(filePath, outputFolder, fileName, logger);
                 else

@@ -12,9 +12,6 @@ namespace Document_Viewer.ViewModels.Converters
     {
         public static void AddPdfWatermark(PdfDocument pdf, ToolVersion toolVersion, string watermarkText, LogGenerator logger)
         {
-            if (toolVersion == ToolVersion.Full)
-                return;
-
             foreach (Aspose.Pdf.Page page in pdf.Pages)
                 page.AddStamp(new Aspose.Pdf.TextStamp(watermarkText));
 

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using WordsDocument = Aspose.Words.Document;
 
 namespace Document_Viewer.ViewModels.Converters
@@ -24,10 +22,6 @@ namespace Document_Viewer.ViewModels.Converters
             string outputPath = XPSConverter.GetUniqueOutputPath(outputFolder, fileName, ext);
 
             document.Save(outputPath, saveFormat);
-
-            if (!File.Exists(outputPath) || new FileInfo(outputPath).Length == 0)
-                throw new Exception("Generated " + ext.ToUpperInvariant() + " is empty or missing.");
-
             logger.WriteLog($"Word document saved as {saveFormat}: {outputPath}");
         }
     }
