@@ -29,19 +29,10 @@ namespace Document_Viewer.Commands
     /// <summary>
     /// A command whose parameter, typically a CommandParameter binding, is handed on as T.
     /// </summary>
-    public class RelayCommandGeneric<T> : ICommand
+    public class RelayCommandGeneric<T> : RelayCommand
     {
-        private readonly Action<T> _execute;
-
-        public RelayCommandGeneric(Action<T> execute)
+        public RelayCommandGeneric(Action<T> execute) : base(parameter => execute((T)parameter))
         {
-            _execute = execute;
         }
-
-        public event EventHandler CanExecuteChanged { add { } remove { } }
-
-        public bool CanExecute(object parameter) => true;
-
-        public void Execute(object parameter) => _execute((T)parameter);
     }
 }

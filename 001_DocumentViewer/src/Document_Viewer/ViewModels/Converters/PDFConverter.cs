@@ -5,8 +5,9 @@ using PdfDocument = Aspose.Pdf.Document;
 namespace Document_Viewer.ViewModels.Converters
 {
     /// <summary>
-    /// Watermarks for PDF documents and page images. The Full edition gets none; every other
-    /// edition, unlicensed ones included, gets the tool name stamped on each page or image.
+    /// Watermarks for PDF documents and page images: the tool name stamped on each page or image.
+    /// The Full edition gets none: the PDF callers check the edition themselves, and
+    /// AddImageWatermark checks it for its callers.
     /// </summary>
     public static class PDFConverter
     {
