@@ -27,6 +27,8 @@ public class ConverterTests : TempFolder
         XPSConverter.Convert(xps, formats.Concat(ImageFormats), output, ToolVersion.Demo, _logger, 1);
 
         AssertOutputsCarryThePages(output, formats);
+        Assert.Contains("<svg", File.ReadAllText(Path.Combine(output, "report.svg")));
+        Assert.NotEqual((byte)'P', File.ReadAllBytes(Path.Combine(output, "report.ppt"))[0]);
     }
 
     [Fact]

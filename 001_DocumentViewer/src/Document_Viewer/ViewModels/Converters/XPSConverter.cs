@@ -255,9 +255,7 @@ namespace Document_Viewer.ViewModels.Converters
                             ConvertWordsFormate(xpsPath, outputFolder, fileName, logger, "doc", toolVersion);
                             break;
                         }
-                    // SVG goes to the Word-format converter, where GetSaveFormatFromExtension has
-                    // no "svg" case. The requested format is therefore replaced with Docx, while
-                    // "svg" is still passed along as the extension.
+                    // SVG goes to the Word-format converter, which saves the document as SVG.
                     case "SVG":
                         {
                             var fileName = Path.GetFileNameWithoutExtension(xpsPath);
@@ -276,8 +274,8 @@ namespace Document_Viewer.ViewModels.Converters
                             ConvertXpsTopptx(xpsPath, outputFolder, fileName, logger, "pptx", toolVersion, ApplicationConfig.GetObject.GetToolObject().GetToolName());
                             break;
                         }
-                    // PPT and PPTX share one converter, which always uses PptxSaveOptions. Only
-                    // the file extension differs.
+                    // PPT and PPTX share one converter; PPT is re-saved from the PPTX that
+                    // Aspose.Pdf writes.
                     case "PPT":
                         {
                             var fileName = Path.GetFileNameWithoutExtension(xpsPath);
@@ -1077,6 +1075,9 @@ namespace Document_Viewer.ViewModels.Converters
                 case "odt":
                     return Aspose.Words.SaveFormat.Odt;
 
+                case "svg":
+                    return Aspose.Words.SaveFormat.Svg;
+
                 default:
                     return Aspose.Words.SaveFormat.Docx;
             }
@@ -1129,7 +1130,7 @@ namespace Document_Viewer.ViewModels.Converters
 
         /// <summary>
         /// Converts XPS to a presentation through Aspose.Pdf, with slides kept as editable content,
-        /// not images. The watermarked copy is always saved in PPTX format, even when ext is "ppt".
+        /// not images. Aspose.Pdf writes PPTX; for "ppt" Aspose.Slides saves it again as PPT.
         /// </summary>
         private static void ConvertXpsTopptx(string xpsPath, string outputFolder, string fileName, LogGenerator logger, string ext, ToolVersion toolVersion, string watermarkText)
         {
@@ -1139,6 +1140,7 @@ namespace Document_Viewer.ViewModels.Converters
             Directory.CreateDirectory(outputFolder);
             string outputPath = GetUniqueOutputPath(outputFolder, fileName, ext);
             bool demo = toolVersion == ToolVersion.D2W || toolVersion == ToolVersion.CORE;
+            bool legacyPpt = string.Equals(ext, "ppt", StringComparison.OrdinalIgnoreCase);
 
             try
             {
@@ -1158,15 +1160,17 @@ namespace Document_Viewer.ViewModels.Converters
                 if (!File.Exists(outputPath) || new FileInfo(outputPath).Length == 0)
                     throw new Exception("Generated PowerPoint document is empty or missing.");
 
-                if (demo)
+                if (demo || legacyPpt)
                 {
-                    // The watermark is written to a temporary file and moved over the original,
-                    // because the presentation is still open from outputPath while it is saved.
+                    // The watermark and the PPT format are written to a temporary file and moved
+                    // over the original, because the presentation is still open from outputPath
+                    // while it is saved.
                     string tempOutput = outputPath + ".wm.tmp";
                     using (var presentation = new PresentationDocument(outputPath))
                     {
-                        PresentationConverter.AddPresentationWatermark(presentation, watermarkText, logger);
-                        presentation.Save(tempOutput, Aspose.Slides.Export.SaveFormat.Pptx);
+                        if (demo)
+                            PresentationConverter.AddPresentationWatermark(presentation, watermarkText, logger);
+                        presentation.Save(tempOutput, legacyPpt ? Aspose.Slides.Export.SaveFormat.Ppt : Aspose.Slides.Export.SaveFormat.Pptx);
                     }
 
                     File.Move(tempOutput, outputPath, true);
