@@ -93,9 +93,8 @@ namespace DocumentOprations.ViewModels
                 foreach (var file in File)
                     file.IsSelected = true;
 
-                // Handlers are attached only to the files present now; items added later by
-                // AddFiles get no handler, so ticking them does not update IsAllSelected or
-                // SelectedPaths.
+                // Handlers are attached to the files present now; AddFiles attaches them to the
+                // items it adds later.
                 foreach (var file in File)
                     file.PropertyChanged += FileItem_PropertyChanged;
                 m_dictForFolderSelection = new Dictionary<string, List<string>>();
@@ -234,8 +233,10 @@ namespace DocumentOprations.ViewModels
                         continue;
                     }
 
+                    item.PropertyChanged += FileItem_PropertyChanged;
                     File.Add(item);
                 }
+                UpdateIsAllSelectedState();
             }
             catch (Exception ex)
             {
@@ -428,6 +429,8 @@ namespace DocumentOprations.ViewModels
                     // come back on a later page.
                     AppSessionState.SelectedFiles.Remove(file);
                 }
+                UpdateIsAllSelectedState();
+                UpdateSelectedPaths();
             }
             catch (Exception ex)
             {
@@ -449,6 +452,8 @@ namespace DocumentOprations.ViewModels
                 {
                     File.Clear();
                     AppSessionState.SelectedFiles.Clear();
+                    UpdateIsAllSelectedState();
+                    UpdateSelectedPaths();
                 }
                 else
                 {
@@ -547,8 +552,8 @@ namespace DocumentOprations.ViewModels
                      .Where(f => !AllowedExtensions.Contains(f.Extension))
                      .ToList();
 
-                // The message about unsupported extensions is informational only; execution
-                // continues and the converter page still opens with those files.
+                // Unsupported extensions are named to the user, and the converter page does not
+                // open with those files.
                 if (invalidFiles.Any())
                 {
                     MessageBox.Show(
@@ -557,6 +562,7 @@ namespace DocumentOprations.ViewModels
                         ApplicationConfig.GetObject.GetToolObject().GetToolName(),
                         MessageBoxButton.OK,
                         MessageBoxImage.Information);
+                    return;
                 }
 
                 Application.Current.Dispatcher.Invoke(() =>
