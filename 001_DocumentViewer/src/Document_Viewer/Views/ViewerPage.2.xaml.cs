@@ -112,6 +112,8 @@ namespace Document_Viewer.Views
         private CancellationTokenSource _previewCts = new CancellationTokenSource();
 
         private XpsDocument _activeXpsDoc;
+        private System.IO.Packaging.Package _activeXpsPackage;
+        private Uri _activeXpsPackageUri;
         private FixedDocumentSequence _xpsSequence;
         private int _xpsPageCursor;
         private int _xpsTotalPages;
@@ -493,12 +495,14 @@ html, body {{
                 // 1) Add zoom directly to body
                 if (lower.Contains("<body"))
                 {
-                    // Every body tag gets a new style attribute. An existing style attribute on
-                    // body stays in group 1 ahead of the added one.
+                    // A body tag with a style attribute gets the zoom at the end of that
+                    // attribute; any other body tag gets a new style attribute.
                     return System.Text.RegularExpressions.Regex.Replace(
                         html,
                         @"(?i)<body([^>]*)>",
-                        m => $"<body{m.Groups[1].Value} style=\"{zoomStyle}\">",
+                        m => System.Text.RegularExpressions.Regex.IsMatch(m.Groups[1].Value, @"(?i)\bstyle\s*=\s*[""']")
+                            ? "<body" + System.Text.RegularExpressions.Regex.Replace(m.Groups[1].Value, @"(?i)\bstyle\s*=\s*([""'])(.*?)\1", "style=$1$2;" + zoomStyle + "$1") + ">"
+                            : $"<body{m.Groups[1].Value} style=\"{zoomStyle}\">",
                         System.Text.RegularExpressions.RegexOptions.Singleline);
                 }
 
@@ -580,7 +584,8 @@ html, body {{
 
                     // Each load registers the package under a fresh, unique memorystream URI in
                     // the process-wide PackageStore, so a second preview never collides with an
-                    // earlier registration.
+                    // earlier registration. ReleasePreviewResources removes it and closes the
+                    // package.
                     string packageUri =
                         $"memorystream://{Guid.NewGuid():N}.xps";
 
@@ -588,6 +593,8 @@ html, body {{
 
                     System.IO.Packaging.PackageStore
                         .AddPackage(uri, package);
+                    _activeXpsPackage = package;
+                    _activeXpsPackageUri = uri;
 
                     _activeXpsDoc =
                         new XpsDocument(
@@ -1584,7 +1591,7 @@ html, body {{margin: 0;
     overflow-y: auto;
 }}
 
-.viewer {{min - width: max-content;}}
+.viewer {{min-width: max-content;}}
 
 
 </style>
@@ -2058,7 +2065,7 @@ html,body
                     _currentPreviewPath =
                              Path.GetFullPath(path);
                     string ext =
-                        Path.GetExtension(path);
+                        Path.GetExtension(path).ToLowerInvariant();
 
                     PreviewPlaceholder.Visibility =
                         Visibility.Collapsed;
@@ -2282,10 +2289,15 @@ html,body
                 try
                 {
                     _activeXpsDoc?.Close();
+                    if (_activeXpsPackageUri != null)
+                        System.IO.Packaging.PackageStore.RemovePackage(_activeXpsPackageUri);
+                    _activeXpsPackage?.Close();
                 }
                 catch { }
 
                 _activeXpsDoc = null;
+                _activeXpsPackage = null;
+                _activeXpsPackageUri = null;
                 _xpsSequence = null;
 
                 // ------------------------------------------------
