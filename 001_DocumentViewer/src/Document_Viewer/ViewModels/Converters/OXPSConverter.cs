@@ -534,8 +534,8 @@ namespace Document_Viewer.ViewModels.Converters
 
         /// <summary>
         /// The OCR PDF path: a batched conversion with a single-pass fallback, then an optional
-        /// in-place OCR pass. It throws and deletes the output when the final file is missing or
-        /// empty.
+        /// in-place OCR pass. It throws and deletes the output when the OCR pass fails or the
+        /// final file is missing or empty.
         /// </summary>
         private static void ConvertOxpsToPdfOptimized(
             string oxpsPath,
@@ -614,9 +614,10 @@ namespace Document_Viewer.ViewModels.Converters
                     catch (Exception ocrEx)
                     {
                         logger.WriteLog(
-                            "Batched OCR failed (" + ocrEx.Message + "). Using standard OCR fallback.",
+                            "Batched OCR failed (" + ocrEx.Message + ").",
                             653,
                             "ConvertOxpsToPdfOptimized");
+                        throw;
                     }
 
                     logger.WriteLog(
