@@ -115,10 +115,10 @@ namespace Document_Viewer.ViewModels
 
             {
 
+                _logger = new LogGenerator("DocumentConverter");
                 m_licenseController = new LicenseController(ApplicationConfig.GetObject.GetToolObject().GetToolIndex(), ApplicationConfig.GetObject.GetToolObject().GetToolName());
                 LicenseStateNotifier.LicenseChanged += RefreshLicenseStatus;
                 m_ToolVersion = m_licenseController.GetLicenceStatus(15);
-                _logger = new LogGenerator("DocumentConverter");
                 SelectedFiles = files;
                 HookFileSelectionChanged();
                 IsAllFilesSelected = true;
@@ -1308,6 +1308,7 @@ namespace Document_Viewer.ViewModels
                                 // converters. For example, 1,572,864 bytes is 1.5 MB, which
                                 // becomes 2. One byte becomes 1, and an empty file becomes 0.
                                 int fileSizeInMB = (int)Math.Ceiling(fileSizeInBytes / (1024.0 * 1024.0));
+                                DateTime conversionStartedUtc = DateTime.UtcNow;
                                 bool wasConverted = ConvertSingle(file.FilePath, ext, fmt, OutputFolder, file.Password, fileSizeInMB);
                                
                                 bool outputExists = false;
@@ -1320,15 +1321,15 @@ namespace Document_Viewer.ViewModels
 
                                     string baseName = Path.GetFileNameWithoutExtension(file.FilePath);
 
-                                    // For image targets, any file with that extension anywhere
-                                    // under the output folder satisfies the check. The check does
-                                    // not require the file to come from this source.
+                                    // For image targets, a file with that extension anywhere
+                                    // under the output folder satisfies the check, if it was
+                                    // written since this file's conversion started.
                                     if (multiImageExtensions.Contains(fmt))
                                     {
                                         // Search recursively — output could be inside subfolders from XPS conversion
                                         outputExists = Directory
                                             .EnumerateFiles(OutputFolder, $"*.{fmt}", SearchOption.AllDirectories)
-                                            .Any();
+                                            .Any(f => File.GetLastWriteTimeUtc(f) >= conversionStartedUtc);
                                     }
                                     else
                                     {
@@ -1390,11 +1391,22 @@ namespace Document_Viewer.ViewModels
                             }
                             catch (Exception ex)
                             {
-                                // Failures caught here go to the log and the audit report only. No
-                                // entry is added to the results list.
+                                // Failures caught here go to the log, the audit report and the
+                                // results list.
                                 _logger.WriteLog("Error converting file '" + file.FileName + "' to format " +
                                  "'" + fmt + "': " + ex.Message,1678,nameof (ConvertFiles));
                                 auditService.AddEntry(file.FileName, file.FilePath, OutputFolder, fmt, false, ex.Message);
+                                results.Add(new ConversionResult
+                                {
+                                    FileName = file.FileName,
+                                    SourcePath = file.FilePath,
+                                    DestinationPath = OutputFolder,
+                                    TargetFormat = fmt,
+                                    Status = "Status Failed : View the History",
+                                    OutputPath = OutputFolder,
+                                    ErrorMessage = ex.Message,
+                                    ConvertedOn = DateTime.Now
+                                });
                             }
 
                         }
