@@ -12,7 +12,7 @@ namespace DocumentOprations.Services
     public sealed class ApplicationErrorHandler
     {
         private static readonly LogGenerator _logger = new LogGenerator("AppErrorHandler");
-        private static bool _isHandlingError = false;
+        private static int _isHandlingError = 0;
 
         public static void Initialize()
         {
@@ -56,11 +56,14 @@ namespace DocumentOprations.Services
 
         private static void HandleUnhandledException(string context, Exception exception)
         {
-            // The flag blocks re-entry while a report is in progress, for example when
-            // MessageBox.Show pumps messages and another exception arrives. It is a plain static
-            // bool, so calls arriving at the same moment from other threads can still overlap.
-            if (_isHandlingError) return; // Prevent recursive exceptions
-            _isHandlingError = true;
+            // The flag blocks a second report while one is in progress, for example when
+            // MessageBox.Show pumps messages and another exception arrives; that exception is
+            // only logged. It is set atomically, so calls from other threads cannot overlap.
+            if (System.Threading.Interlocked.Exchange(ref _isHandlingError, 1) == 1)
+            {
+                _logger.WriteLog(FormatException(context, exception));
+                return;
+            }
 
             try
             {
@@ -95,7 +98,7 @@ namespace DocumentOprations.Services
             }
             finally
             {
-                _isHandlingError = false;
+                _isHandlingError = 0;
             }
         }
 
