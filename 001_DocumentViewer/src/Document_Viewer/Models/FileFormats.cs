@@ -92,7 +92,19 @@ namespace Document_Viewer.Models
         public ObservableCollection<SourceNode> Children
         {
             get => _children;
-            set => SetProperty(ref _children, value);
+            set
+            {
+                if (SetProperty(ref _children, value))
+                {
+                    value.CollectionChanged += (s, e) => UpdateDisplayName();
+                    UpdateDisplayName();
+                }
+            }
+        }
+
+        public SourceNode()
+        {
+            _children.CollectionChanged += (s, e) => UpdateDisplayName();
         }
 
         private void UpdateDisplayName()
