@@ -1308,7 +1308,6 @@ namespace Document_Viewer.ViewModels
                                 // converters. For example, 1,572,864 bytes is 1.5 MB, which
                                 // becomes 2. One byte becomes 1, and an empty file becomes 0.
                                 int fileSizeInMB = (int)Math.Ceiling(fileSizeInBytes / (1024.0 * 1024.0));
-                                DateTime conversionStartedUtc = DateTime.UtcNow;
                                 bool wasConverted = ConvertSingle(file.FilePath, ext, fmt, OutputFolder, file.Password, fileSizeInMB);
                                
                                 bool outputExists = false;
@@ -1321,15 +1320,15 @@ namespace Document_Viewer.ViewModels
 
                                     string baseName = Path.GetFileNameWithoutExtension(file.FilePath);
 
-                                    // For image targets, a file with that extension anywhere
-                                    // under the output folder satisfies the check, if it was
-                                    // written since this file's conversion started.
+                                    // For image targets, any file with that extension anywhere
+                                    // under the output folder satisfies the check. The check does
+                                    // not require the file to come from this source.
                                     if (multiImageExtensions.Contains(fmt))
                                     {
                                         // Search recursively — output could be inside subfolders from XPS conversion
                                         outputExists = Directory
                                             .EnumerateFiles(OutputFolder, $"*.{fmt}", SearchOption.AllDirectories)
-                                            .Any(f => File.GetLastWriteTimeUtc(f) >= conversionStartedUtc);
+                                            .Any();
                                     }
                                     else
                                     {
