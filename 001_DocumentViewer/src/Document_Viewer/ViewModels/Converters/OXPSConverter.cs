@@ -583,7 +583,7 @@ namespace Document_Viewer.ViewModels.Converters
                         "Using standard Aspose.Page OXPS conversion.", 617,
                         "ConvertOxpsToPdfOptimized");
 
-                    ConvertOxpsToPdfWithFallbacks(oxpsPath, outputPdf, logger);
+                    ConvertOxpsToPdfInOnePass(oxpsPath, outputPdf, logger);
                 }
 
                 logger.WriteLog(
@@ -809,7 +809,7 @@ namespace Document_Viewer.ViewModels.Converters
         /// A single-pass conversion of the whole document. Any failure removes the output and is
         /// rethrown wrapped in one exception.
         /// </summary>
-        private static void ConvertOxpsToPdfWithFallbacks(
+        private static void ConvertOxpsToPdfInOnePass(
             string oxpsPath,
             string outputPath,
             LogGenerator logger)
@@ -819,7 +819,7 @@ namespace Document_Viewer.ViewModels.Converters
                 logger.WriteLog(
                     "Starting full OXPS conversion using Aspose.Page...",
                     844,
-                    "ConvertOxpsToPdfWithFallbacks");
+                    "ConvertOxpsToPdfInOnePass");
 
                 using (var xps = new XpsDocument(oxpsPath))
                     xps.SaveAsPdf(outputPath, BuildPagePdfOptions());
@@ -834,14 +834,14 @@ namespace Document_Viewer.ViewModels.Converters
                 logger.WriteLog(
                     "Full OXPS conversion completed successfully.",
                     864,
-                    "ConvertOxpsToPdfWithFallbacks");
+                    "ConvertOxpsToPdfInOnePass");
             }
             catch (Exception ex)
             {
                 logger.WriteLog(
                     $"Aspose.Page OXPS conversion failed: {ex}",
                     869,
-                    "ConvertOxpsToPdfWithFallbacks");
+                    "ConvertOxpsToPdfInOnePass");
 
                 TryDelete(outputPath);
 
@@ -2841,8 +2841,7 @@ string oxpsPath)
 
             try
             {
-                string safeName = GetSafeFileNameFromXps(xpsPath);
-                fileName = safeName;
+                fileName = GetSafeFileNameFromXps(xpsPath);
                outputFolder = GetDocumentOutputFolder(outputFolder, fileName);
 
                 Directory.CreateDirectory(outputFolder);
@@ -3328,7 +3327,7 @@ string oxpsPath)
                 // An optimized, non-blocking request lets the runtime skip the collection when it
                 // judges one unproductive. This is lighter than the forced variant above.
                 GC.Collect(
-                    2,
+                    GC.MaxGeneration,
                     GCCollectionMode.Optimized,
                     false);
             }

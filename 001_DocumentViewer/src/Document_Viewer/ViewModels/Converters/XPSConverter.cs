@@ -419,12 +419,12 @@ namespace Document_Viewer.ViewModels.Converters
                 // The watermark is applied before OCR, so OCR works on the watermarked pages.
                 if (isDemo)
                 {
-                    var ms2 = AddWatermarkInMemory(ms, toolVersion, watermarkText, logger);
+                    var watermarkedStream = AddWatermarkInMemory(ms, toolVersion, watermarkText, logger);
                     // The stream is replaced rather than rewound, because AddWatermarkInMemory
                     // returns a new stream. The old one is disposed here so it is not left behind
                     // when ms is reassigned.
                     ms.Dispose();
-                    ms = ms2;
+                    ms = watermarkedStream;
                 }
 
                 // Must rewind before copying. Without it, CopyTo would start at the end of the
@@ -656,10 +656,10 @@ namespace Document_Viewer.ViewModels.Converters
 
         private static int SafeCountXpsPages(string xpsPath)
         {
-            using var z = ZipFile.OpenRead(xpsPath);
+            using var package = ZipFile.OpenRead(xpsPath);
             // Each XPS page is stored as a .fpage part in the ZIP package, so counting those
             // entries gives the page count. A file that is not a ZIP archive makes OpenRead throw.
-            return z.Entries.Count(e => e.FullName.EndsWith(".fpage", StringComparison.OrdinalIgnoreCase));
+            return package.Entries.Count(e => e.FullName.EndsWith(".fpage", StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
@@ -891,11 +891,11 @@ namespace Document_Viewer.ViewModels.Converters
                 }
 
                 // Other Word formats via intermediate DOCX + Aspose.Words
-                using (var pdfStream = new MemoryStream())
+                using (var docxStream = new MemoryStream())
                 {
                     using (var pdfDocument = new PdfDocument(xpsPath, new Aspose.Pdf.XpsLoadOptions()))
                     {
-                        var pdfSave = new DocSaveOptions
+                        var docxSaveOptions = new DocSaveOptions
                         {
                             Format = DocSaveOptions.DocFormat.DocX,
                             Mode = DocSaveOptions.RecognitionMode.Textbox,
@@ -905,14 +905,14 @@ namespace Document_Viewer.ViewModels.Converters
                             ReSaveFonts = false
                         };
 
-                        pdfDocument.Save(pdfStream, pdfSave);
+                        pdfDocument.Save(docxStream, docxSaveOptions);
                         pdfDocument.FreeMemory();
                     }
 
                     // Rewound so Aspose.Words reads the DOCX from its first byte.
-                    pdfStream.Position = 0;
+                    docxStream.Position = 0;
 
-                    var wordsDocument = new WordsDocument(pdfStream);
+                    var wordsDocument = new WordsDocument(docxStream);
                     WordConverter.ConvertLargeWordFormatOptimized(
                         wordsDocument,
                         outputFolder,
@@ -964,11 +964,11 @@ namespace Document_Viewer.ViewModels.Converters
                     return;
                 }
 
-                using (var pdfStream = new MemoryStream())
+                using (var xlsxStream = new MemoryStream())
                 {
                     using (var pdfDocument = new PdfDocument(xpsPath, new Aspose.Pdf.XpsLoadOptions()))
                     {
-                        var pdfOptions = new ExcelSaveOptions
+                        var xlsxSaveOptions = new ExcelSaveOptions
                         {
                             Format = ExcelSaveOptions.ExcelFormat.XLSX,
                             MinimizeTheNumberOfWorksheets = false,
@@ -976,18 +976,18 @@ namespace Document_Viewer.ViewModels.Converters
                             UniformWorksheets = false
                         };
 
-                        pdfDocument.Save(pdfStream, pdfOptions);
+                        pdfDocument.Save(xlsxStream, xlsxSaveOptions);
                         pdfDocument.FreeMemory();
                     }
 
                     // Rewound so Aspose.Cells reads the XLSX from its first byte.
-                    pdfStream.Position = 0;
+                    xlsxStream.Position = 0;
                     var loadOptions = new Aspose.Cells.LoadOptions(Aspose.Cells.LoadFormat.Xlsx)
                     {
                         MemorySetting = Aspose.Cells.MemorySetting.MemoryPreference
                     };
 
-                    using (var workbook = new Aspose.Cells.Workbook(pdfStream, loadOptions))
+                    using (var workbook = new Aspose.Cells.Workbook(xlsxStream, loadOptions))
                     {
                         var saveFormat = GetSpreadsheetSaveFormat(ext);
 
@@ -1211,8 +1211,7 @@ namespace Document_Viewer.ViewModels.Converters
 
             try
             {
-                string safeBaseName = GetSafeFileNameFromXps(xpsPath);
-                fileName = safeBaseName;
+                fileName = GetSafeFileNameFromXps(xpsPath);
 
                 // A fresh folder is chosen every time, so an earlier run's images are never
                 // overwritten.
@@ -1229,11 +1228,11 @@ namespace Document_Viewer.ViewModels.Converters
                     // PDF page indexes are 1-based, matching the numbers in the file names.
                     for (int pageNumber = 1; pageNumber <= pdfDocument.Pages.Count; pageNumber++)
                     {
-                        string dynamicPath = Path.Combine(
+                        string pageImagePath = Path.Combine(
                             outputFolder,
                             $"{fileName}_{pageNumber}.{ext}");
 
-                        string directory = Path.GetDirectoryName(dynamicPath);
+                        string directory = Path.GetDirectoryName(pageImagePath);
 
                         // The folder already exists at this point. The check only matters if
                         // fileName ever introduces subfolders into the path.
@@ -1241,7 +1240,7 @@ namespace Document_Viewer.ViewModels.Converters
                             Directory.CreateDirectory(directory);
 
                         using (FileStream imageStream = new FileStream(
-                            dynamicPath,
+                            pageImagePath,
                             FileMode.Create,
                             FileAccess.Write,
                             FileShare.None,
@@ -1258,16 +1257,16 @@ namespace Document_Viewer.ViewModels.Converters
 
                         // Checked after the stream is closed, so the length includes all buffered
                         // bytes.
-                        if (!File.Exists(dynamicPath) || new FileInfo(dynamicPath).Length == 0)
+                        if (!File.Exists(pageImagePath) || new FileInfo(pageImagePath).Length == 0)
                         {
                             throw new Exception(
                                 "Generated " + ext.ToUpperInvariant() +
-                                " is empty or was not created: " + dynamicPath);
+                                " is empty or was not created: " + pageImagePath);
                         }
 
                         if (toolVerson == ToolVersion.D2W || toolVerson == ToolVersion.CORE)
                         {
-                            PDFConverter.AddImageWatermark(dynamicPath, toolVerson, ApplicationConfig.GetObject.GetToolObject().GetToolName());
+                            PDFConverter.AddImageWatermark(pageImagePath, toolVerson, ApplicationConfig.GetObject.GetToolObject().GetToolName());
                         }
                     }
                     pdfDocument.FreeMemory();
