@@ -67,7 +67,7 @@ namespace Document_Viewer.Views
 
                 SuppressScriptErrors(PreviewBrowser);
 
-                this.Loaded += MainWindow_Loaded;
+                this.Loaded += ViewerPage_Loaded;
             }
             catch
             {
@@ -182,7 +182,7 @@ namespace Document_Viewer.Views
         #region Main Window
 
 
-        private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private async void ViewerPage_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -197,7 +197,7 @@ namespace Document_Viewer.Views
             }
             catch (Exception ex)
             {
-                _logger.WriteLog($"MainWindow_Loaded Exception: {ex}");
+                _logger.WriteLog($"ViewerPage_Loaded Exception: {ex}");
             }
         }
         #endregion
@@ -280,7 +280,7 @@ p{{color:#555;}}
                     }
                 }
 
-                string html = $@"
+                return $@"
 <!DOCTYPE html>
 <html>
 <head>
@@ -366,8 +366,6 @@ html, body {{
 </body>
 
 </html>";
-
-                return html;
             }
             catch (OperationCanceledException)
             {
@@ -733,7 +731,7 @@ html, body {{
                 // The page count is read in a separate Aspose document instance that is disposed
                 // at once, and every batch opens the file again. Nothing stays locked between
                 // batches.
-                int totalPages = await Task.Run(() =>
+                _xpsTotalPages = await Task.Run(() =>
                 {
                     token.ThrowIfCancellationRequested();
 
@@ -743,8 +741,6 @@ html, body {{
                         return xpsDoc.TotalPageCount;
                     }
                 }, token);
-
-                _xpsTotalPages = totalPages;
 
                 _logger.WriteLog($"[OXPS] Total Pages = {_xpsTotalPages}");
 
@@ -884,9 +880,9 @@ html, body {{
 
                     int index = 0;
 
-                    foreach (var image in images)
+                    foreach (var documentPages in images)
                     {
-                        foreach (var imageBytes in image)
+                        foreach (var imageBytes in documentPages)
                         {
                             token.ThrowIfCancellationRequested();
 
@@ -2172,9 +2168,9 @@ html,body
             _navTcs?.TrySetResult(true);
         }
         /// <summary>
-        /// Despite its name, this returns UTF-8 Base64, the same encoding appendPages expects.
+        /// Returns UTF-8 Base64, the same encoding appendPages expects.
         /// </summary>
-        private static string HttpUtilityJsEscape(string html)
+        private static string ToUtf8Base64(string html)
         {
             return Convert.ToBase64String(
                 System.Text.Encoding.UTF8.GetBytes(html));
@@ -2337,7 +2333,7 @@ html,body
 
                 // A non-blocking full collection is requested to release the previous document's
                 // images and visuals.
-                GC.Collect(2, GCCollectionMode.Forced, false);
+                GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced, false);
             }
             catch (Exception ex)
             {
