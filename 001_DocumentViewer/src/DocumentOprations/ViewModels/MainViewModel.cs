@@ -4,19 +4,14 @@ using System.Windows;
 using Microsoft.Win32;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using System.Threading.Tasks;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Input;
 using DocumentOprations.Models;
 using LicenseApi;
-using Microsoft.Win32;
 using Document_Viewer;
 using Document_Viewer.Commands;
 using Document_Viewer.Models;
@@ -67,7 +62,6 @@ namespace DocumentOprations.ViewModels
             {
                 m_ToolVersion = toolVersion;
                 
-                var sendToolEdition = ApplicationConfig.GetObject.GetToolObject().GetToolIndex();
                 visible = true;
                 // For this tool index only, the unlicensed Demo and Trial editions show "Upgrade"
                 // on the forward button instead of "Next".

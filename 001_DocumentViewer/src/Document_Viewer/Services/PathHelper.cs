@@ -7,8 +7,6 @@ namespace Document_Viewer.Services
     {
         public static string GetLogFilePath(string fileName)
         {
-            string filePath = null;
-
             try
             {
                 // Get the current assembly's location (where the DLL is running from)
@@ -25,9 +23,7 @@ namespace Document_Viewer.Services
                 }
 
                 // Combine folder path with the specific file name
-                filePath = Path.Combine(logFolder, fileName);
-
-                return filePath;
+                return Path.Combine(logFolder, fileName);
             }
             catch
             {

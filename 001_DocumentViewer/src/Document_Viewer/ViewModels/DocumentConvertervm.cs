@@ -1430,10 +1430,9 @@ namespace Document_Viewer.ViewModels
                 for (int i = results.Count - 1; i >= 0; i--)
                     ConvertedFolders.Insert(0, results[i]);
 
-                // The audit report is written into the output folder after the whole batch. Its
-                // path is then kept so the history command can open it.
-                var generatedReportPath = await auditService.WriteReportAsync(OutputFolder);
-                LastReportPath = generatedReportPath;
+                // The audit report is written after the whole batch, with the output folder in its
+                // session header. Its path is then kept so the history command can open it.
+                LastReportPath = await auditService.WriteReportAsync(OutputFolder);
 
                 IsLoading = false;
                 IsVisible = true;
